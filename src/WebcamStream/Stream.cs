@@ -63,6 +63,10 @@ namespace Tordavia.FCM.WebcamStream
             }
 
             _camera.VideoResolution = capabilities.First();
+            // Recorded so that FaceCaptureViewModel.ShouldRefreshWebcam can tell an unchanged
+            // configuration from a new one.
+            Resolution = config.CameraResolution;
+            AverageFrameRate = config.CameraAverageFrameRate;
             _camera.PlayingFinished += Camera_PlayingFinished;
 
             _timeoutTimer = new Timer { AutoReset = false };
