@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FaceCaptureExample
+{
+    public partial class App : Application
+    {
+    }
+}
