@@ -176,11 +176,15 @@ namespace AForge.Video.DirectShow
                 .OrderBy(f => f, StringComparer.Ordinal);
         }
 
+        /// <summary>
+        /// Reads only the image's header, not its pixels.
+        /// </summary>
         private static Size ReadSize(string file)
         {
-            using (Bitmap frame = ReadFrame(file))
+            using (var stream = new MemoryStream(File.ReadAllBytes(file)))
+            using (Image image = Image.FromStream(stream, false, false))
             {
-                return frame.Size;
+                return image.Size;
             }
         }
 

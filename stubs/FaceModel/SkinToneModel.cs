@@ -25,6 +25,7 @@ namespace FaceModel
         private const int _step = 4;
         // Regions fewer samples across than this are noise
         private const int _minSamplesAcross = 4;
+        private static readonly Size[] _neighbours = { new Size(-1, 0), new Size(1, 0), new Size(0, -1), new Size(0, 1) };
 
         /// <summary>
         /// Finds the candidates in a frame given as 32 bpp ARGB pixels, row after row.
@@ -67,8 +68,9 @@ namespace FaceModel
                         right = Math.Max(right, p.X);
                         top = Math.Min(top, p.Y);
                         bottom = Math.Max(bottom, p.Y);
-                        foreach (var n in new[] { new Point(p.X - 1, p.Y), new Point(p.X + 1, p.Y), new Point(p.X, p.Y - 1), new Point(p.X, p.Y + 1) })
+                        foreach (Size offset in _neighbours)
                         {
+                            Point n = p + offset;
                             if (n.X >= 0 && n.Y >= 0 && n.X < columns && n.Y < rows && skin[n.X, n.Y] && !seen[n.X, n.Y])
                             {
                                 seen[n.X, n.Y] = true;
