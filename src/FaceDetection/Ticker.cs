@@ -3,6 +3,7 @@ using Tordavia.FCM.Exceptions;
 using System;
 using System.Drawing;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Timers;
 
 namespace Tordavia.FCM.FaceDetection
@@ -26,8 +27,12 @@ namespace Tordavia.FCM.FaceDetection
         private IFaceDetector _faceDetector;
         private ICapture _capture;
         private System.Timers.Timer _timer;
-        private bool _runningFaceDetection;
+        // 1 while a detection runs
+        private int _runningFaceDetection;
         private CancellationTokenSource _faceDetectioncancelationTokenSource;
+        private Task<FaceDetectorResult> _faceDetection;
+        // Keeps a swap of the detector apart from the start of a detection on it
+        private readonly object _faceDetectorLock = new object();
 
         internal IFaceDetector FaceDetector
         {
@@ -40,10 +45,14 @@ namespace Tordavia.FCM.FaceDetection
                     Stop();
                 }
 
-                // The old detector is disposed before the swap, so it must not be shared with
-                // other code.
-                _faceDetector.Dispose();
-                _faceDetector = value;
+                // The old detector is disposed once a detection in flight on it has ended, so it
+                // must not be shared with other code.
+                lock (_faceDetectorLock)
+                {
+                    IFaceDetector oldFaceDetector = _faceDetector;
+                    (_faceDetection ?? Task.CompletedTask).ContinueWith(t => oldFaceDetector.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
+                    _faceDetector = value;
+                }
 
                 if (isRunning)
                 {
@@ -70,7 +79,7 @@ namespace Tordavia.FCM.FaceDetection
 
             _capture = capture;
             _faceDetector = faceDetector;
-            _runningFaceDetection = false;
+            _runningFaceDetection = 0;
 
             _timer = new System.Timers.Timer(faceDetectionTickerInterval);
             _timer.Elapsed += Timer_Elapsed;
@@ -93,9 +102,13 @@ namespace Tordavia.FCM.FaceDetection
         //     Ticker timer amount in milliseconds
         internal void SetInterval(int interval)
         {
+            bool isRunning = IsRunning;
             Stop();
             _timer.Interval = interval;
-            Start();
+            if (isRunning)
+            {
+                Start();
+            }
         }
 
         //
@@ -112,35 +125,38 @@ namespace Tordavia.FCM.FaceDetection
         public void Stop()
         {
             // Cancels any detection in flight. Its OperationCanceledException is swallowed and
-            // produces no NewFace.
-            if (_faceDetectioncancelationTokenSource != null)
-            {
-                _faceDetectioncancelationTokenSource.Cancel();
-            }
-            _timer.Stop();
+            // produces no NewFace. A detection that fails after Dispose still comes here.
+            _faceDetectioncancelationTokenSource?.Cancel();
+            _timer?.Stop();
         }
 
         private async void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             FaceDetectorResult result = null;
             // System.Timers fires on pool threads, so a tick is skipped while an earlier detection
-            // is still running.
-            if (_runningFaceDetection)
+            // is still running. Checked and set in one step, as two ticks can come at once.
+            if (Interlocked.Exchange(ref _runningFaceDetection, 1) == 1)
             {
                 return;
             }
-
-            _runningFaceDetection = true;
 
             try
             {
                 Image image = _capture.TakeCapture();
                 if (image != null)
                 {
-                    // A fresh token source is made per detection and cleared in finally, so Stop
-                    // only cancels the current run.
-                    _faceDetectioncancelationTokenSource = new CancellationTokenSource();
-                    result = await _faceDetector.DetectAsync(image, Crop, _faceDetectioncancelationTokenSource.Token);
+                    // The capture is this run's own copy, freed once the detection has ended.
+                    using (image)
+                    {
+                        // A fresh token source is made per detection and cleared in finally, so
+                        // Stop only cancels the current run.
+                        _faceDetectioncancelationTokenSource = new CancellationTokenSource();
+                        lock (_faceDetectorLock)
+                        {
+                            _faceDetection = _faceDetector.DetectAsync(image, Crop, _faceDetectioncancelationTokenSource.Token);
+                        }
+                        result = await _faceDetection;
+                    }
                 }
             }
             catch (OperationCanceledException ex) when (ex.CancellationToken == _faceDetectioncancelationTokenSource.Token)
@@ -154,7 +170,7 @@ namespace Tordavia.FCM.FaceDetection
             finally
             {
                 _faceDetectioncancelationTokenSource = null;
-                _runningFaceDetection = false;
+                _runningFaceDetection = 0;
             }
 
             // NewFace is raised outside try, so an exception from a handler is not turned into
@@ -170,7 +186,11 @@ namespace Tordavia.FCM.FaceDetection
             _timer.Elapsed -= Timer_Elapsed;
             _timer.Dispose();
             _timer = null;
-            _faceDetector?.Dispose();
+            lock (_faceDetectorLock)
+            {
+                IFaceDetector faceDetector = _faceDetector;
+                (_faceDetection ?? Task.CompletedTask).ContinueWith(t => faceDetector?.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
+            }
         }
 
         public event EventHandler<NewFaceEventArgs> NewFace;

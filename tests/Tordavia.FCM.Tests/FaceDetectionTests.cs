@@ -58,6 +58,34 @@ namespace Tordavia.FCM.Tests
             Assert.Equal(result.ResultB64, args.Base64Image);
         }
 
+        [Fact]
+        public void TickerDisposesADetectorOnlyOnceItsDetectionHasEnded()
+        {
+            var errors = new List<Exception>();
+            var first = new HeldDetector();
+            var second = new HeldDetector();
+            var ticker = new Ticker(100, true, new StillCapture(TestFrames.Frame()), first);
+            ticker.OnError += (sender, e) => errors.Add(e.Exception);
+            ticker.Start();
+            Assert.True(first.Detecting.Wait(5000));
+
+            // Swapped while it detects: the ticker goes on with the new one and reports nothing
+            ticker.FaceDetector = second;
+            Assert.False(first.Disposed.IsSet);
+            first.Release.Set();
+            Assert.True(first.Disposed.Wait(5000));
+            Assert.True(second.Detecting.Wait(5000));
+            Assert.True(ticker.IsRunning);
+            Assert.Empty(errors);
+
+            // Disposed while its detector detects
+            ticker.Dispose();
+            Assert.False(second.Disposed.IsSet);
+            second.Release.Set();
+            Assert.True(second.Disposed.Wait(5000));
+            Assert.Empty(errors);
+        }
+
         private static Bitmap FrameFor(ErrorCode code)
         {
             switch (code)

@@ -1,5 +1,10 @@
+using System;
 using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Tordavia.FCM.FaceDetection;
+using Tordavia.FCM.FaceDetection.Result;
 
 namespace Tordavia.FCM.Tests
 {
@@ -49,6 +54,37 @@ namespace Tordavia.FCM.Tests
             {
                 return (Image)_frame.Clone();
             }
+        }
+    }
+
+    /// <summary>
+    /// A detector whose detections wait for Release and then fail if it was disposed meanwhile, as
+    /// one that frees its model on Dispose would.
+    /// </summary>
+    internal class HeldDetector : IFaceDetector
+    {
+        internal readonly ManualResetEventSlim Detecting = new ManualResetEventSlim();
+        internal readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+        internal readonly ManualResetEventSlim Disposed = new ManualResetEventSlim();
+
+        public Task<FaceDetectorResult> DetectAsync(Image image, bool crop, CancellationToken token)
+        {
+            return Task.Run(() =>
+            {
+                Detecting.Set();
+                Release.Wait(5000);
+                if (Disposed.IsSet)
+                {
+                    throw new ObjectDisposedException(nameof(HeldDetector));
+                }
+                token.ThrowIfCancellationRequested();
+                return new FaceDetectorResult(ErrorCode.NoFaceDetected, null, Enumerable.Empty<BBox>(), null);
+            });
+        }
+
+        public void Dispose()
+        {
+            Disposed.Set();
         }
     }
 }
