@@ -27,6 +27,9 @@ namespace Tordavia.FCM.WebcamStream
         private readonly ICroppingService _croppingService;
         private readonly VideoCaptureDevice _camera;
         private readonly Timer _timeoutTimer;
+        // Guards _currentFrame, which is replaced and freed on the camera's thread while
+        // TakeCapture copies it on the ticker's.
+        private readonly object _frameLock = new object();
         private SD.Image _currentFrame;
         private int? _rotateDegrees;
 
@@ -111,7 +114,11 @@ namespace Tordavia.FCM.WebcamStream
                 _camera.Stop();
                 // The frame is cleared so that TakeCapture returns null while stopped and a later
                 // Play's timeout check is not satisfied by a stale frame.
-                _currentFrame = null;
+                lock (_frameLock)
+                {
+                    _currentFrame?.Dispose();
+                    _currentFrame = null;
+                }
                 _timeoutTimer.Stop();
             }
         }
@@ -134,7 +141,10 @@ namespace Tordavia.FCM.WebcamStream
         {
             // Returns a clone so the caller owns the image. Returns null before the first frame or
             // after Stop.
-            return (SD.Image)_currentFrame?.Clone();
+            lock (_frameLock)
+            {
+                return (SD.Image)_currentFrame?.Clone();
+            }
         }
 
         private void Cam_NewFrame(object sender, AForge.Video.NewFrameEventArgs eventArgs)
@@ -144,9 +154,15 @@ namespace Tordavia.FCM.WebcamStream
             var frame = (SD.Bitmap)eventArgs.Frame.Clone();
             if (frame != null && _rotateDegrees.HasValue && _rotateDegrees.Value != 0)
             {
-                frame = Rotate(frame);
+                SD.Bitmap unrotated = frame;
+                frame = Rotate(unrotated);
+                unrotated.Dispose();
             }
-            _currentFrame = frame;
+            lock (_frameLock)
+            {
+                _currentFrame?.Dispose();
+                _currentFrame = frame;
+            }
             // Subscribers get their own clone, so _currentFrame stays separate from any image they
             // change or dispose.
             NewFrame(this, new NewFrameEventArgs((SD.Image)frame.Clone()));
@@ -160,6 +176,14 @@ namespace Tordavia.FCM.WebcamStream
             }
             _camera.PlayingFinished -= Camera_PlayingFinished;
             _camera.NewFrame -= Cam_NewFrame;
+            // A camera that stopped by itself leaves its last frame and may leave the timeout
+            // pending.
+            _timeoutTimer.Dispose();
+            lock (_frameLock)
+            {
+                _currentFrame?.Dispose();
+                _currentFrame = null;
+            }
         }
 
         private SD.Bitmap Rotate(SD.Bitmap bmp)
@@ -167,10 +191,12 @@ namespace Tordavia.FCM.WebcamStream
             var rotate = new RotateBilinear(_rotateDegrees.Value);
             // The copy is converted to 24bpp RGB before RotateBilinear is applied, because camera
             // frames can arrive in other pixel formats.
-            var clone = bmp.Clone(
+            using (var clone = bmp.Clone(
                 new SD.Rectangle(0, 0, bmp.Width, bmp.Height),
-                PixelFormat.Format24bppRgb);
-            return rotate.Apply(clone);
+                PixelFormat.Format24bppRgb))
+            {
+                return rotate.Apply(clone);
+            }
         }
 
         private SD.Bitmap Crop(SD.Bitmap bmp)

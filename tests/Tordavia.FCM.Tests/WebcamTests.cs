@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Tordavia.FCM.Exceptions;
 using Tordavia.FCM.WebcamStream;
@@ -75,18 +77,29 @@ namespace Tordavia.FCM.Tests
         public void StreamDeliversRotatedFramesUntilStopped()
         {
             string camera = Device("cam", _hd720, _hd720);
-            var newFrame = new ManualResetEventSlim();
+            var twoFrames = new CountdownEvent(2);
+            var held = new List<Image>();
+            FieldInfo currentFrame = typeof(Stream).GetField("_currentFrame", BindingFlags.NonPublic | BindingFlags.Instance);
             using (var stream = new Stream(camera, new DefaultConfig { RotateDegrees = 90 }))
             {
-                stream.NewFrame += (sender, e) => newFrame.Set();
+                stream.NewFrame += (sender, e) =>
+                {
+                    held.Add((Image)currentFrame.GetValue(stream));
+                    if (!twoFrames.IsSet)
+                    {
+                        twoFrames.Signal();
+                    }
+                };
                 stream.Play(5000);
 
-                Assert.True(newFrame.Wait(5000));
+                Assert.True(twoFrames.Wait(5000));
                 Assert.Equal(new Size(720, 1280), stream.TakeCapture().Size);
                 stream.Stop();
                 Assert.False(stream.IsRunning);
                 Assert.Null(stream.TakeCapture());
             }
+            // Each frame that a newer one replaced was freed
+            Assert.All(held.Take(held.Count - 1), frame => Assert.Throws<ArgumentException>(() => frame.Width));
         }
 
         private static string ErrorOf(Stream stream, Action whilePlaying)
