@@ -84,8 +84,7 @@ namespace Tordavia.FCM.MVVM.FaceCapture
                 IFaceDetector faceDetector = FaceDetectorFactory.NewInstance(config);
                 _faceDetectorTicker.FaceDetector = faceDetector;
                 _faceDetectorTicker.Crop = config.Crop;
-                // SetInterval itself stops and restarts the timer, so the ticker is running after
-                // this line even if it was stopped before.
+                // SetInterval keeps the ticker's state, so a stopped ticker stays stopped.
                 _faceDetectorTicker.SetInterval(config.FaceDetectionTickerInterval);
                 Model.IsValid = true;
                 TriggerReadyToCaptureEvent();
@@ -185,13 +184,12 @@ namespace Tordavia.FCM.MVVM.FaceCapture
 
         public void Start(int webcamStartTimeout)
         {
-            if (!Model.IsValid)
+            // Without a stream, as after an incomplete config, there is nothing to play.
+            if (!Model.IsValid || _stream == null)
             {
                 return;
             }
 
-            // Assumes a stream exists whenever the model is valid. With no stream this throws
-            // NullReferenceException.
             _stream.Play(webcamStartTimeout);
             _faceDetectorTicker.Start();
         }
@@ -199,7 +197,7 @@ namespace Tordavia.FCM.MVVM.FaceCapture
         public void Stop()
         {
             _faceDetectorTicker.Stop();
-            _stream.Stop();
+            _stream?.Stop();
 
             Model.CurrentFrame = null;
             Model.FeedbackMessageVisibility = Visibility.Collapsed;
@@ -287,12 +285,18 @@ namespace Tordavia.FCM.MVVM.FaceCapture
                 image = Debug.DrawFaces(image, mainBBox, otherBBoxes, mirror: _mirrorDebugText, showText: _showDebugText);
             }
 
-            var frame = new Bitmap(image).ToBitmapSource();
-            // Freezing makes the bitmap usable from the UI thread although it was built on the
-            // stream's frame thread.
-            frame.Freeze();
+            // The frame and its copies are this handler's own, so each is freed once converted.
+            using (e.Frame)
+            using (image)
+            using (var bitmap = new Bitmap(image))
+            {
+                var frame = bitmap.ToBitmapSource();
+                // Freezing makes the bitmap usable from the UI thread although it was built on the
+                // stream's frame thread.
+                frame.Freeze();
 
-            Model.CurrentFrame = frame;
+                Model.CurrentFrame = frame;
+            }
         }
 
         private void FaceDetectorTicker_NewFace(object sender, NewFaceEventArgs e)
