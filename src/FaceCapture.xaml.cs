@@ -37,9 +37,8 @@ namespace Tordavia.FCM
             viewModel.OnError += ViewModel_OnError;
             viewModel.ReadyToCapture += ViewModel_ReadyToCapture;
             FCMPanel.DataContext = viewModel;
-            // These static events fire for a property change on any FaceCapture, so with several
-            // instances each one reconfigures its own view model from its own values, not from the
-            // sender.
+            // These static events fire for a property change on any FaceCapture, so each instance
+            // keeps to the changes of its own properties.
             FaceCaptureProperties.FaceDetectorConfigChanged += OnFaceDetectorConfigChanged;
             FaceCaptureProperties.WebcamConfigChanged += OnWebcamConfigChanged;
         }
@@ -50,6 +49,10 @@ namespace Tordavia.FCM
         /// </summary>
         private void OnWebcamConfigChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
+            if (sender != this)
+            {
+                return;
+            }
             viewModel.SelectWebcam(this);
         }
 
@@ -59,6 +62,10 @@ namespace Tordavia.FCM
         /// </summary>
         private void OnFaceDetectorConfigChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
+            if (sender != this)
+            {
+                return;
+            }
             viewModel.SetFaceDetectionConfig(this);
         }
 

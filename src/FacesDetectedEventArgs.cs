@@ -41,8 +41,12 @@ namespace Tordavia.FCM
         public BitmapSource ImageBitmapSource(bool debug = false, bool mirror = false)
         {
             // A new Bitmap is made from the image before conversion; with debug true the drawn
-            // result face is used instead of the captured Image.
-            return new Bitmap(debug ? _faceDetectorResult.DrawResultFace(_drawDebugText, mirror) : Image).ToBitmapSource();
+            // result face is used instead of the captured Image. Both copies are freed after it.
+            using (Image drawn = debug ? _faceDetectorResult.DrawResultFace(_drawDebugText, mirror) : null)
+            using (var bitmap = new Bitmap(drawn ?? Image))
+            {
+                return bitmap.ToBitmapSource();
+            }
         }
     }
 }

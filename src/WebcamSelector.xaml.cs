@@ -46,8 +46,8 @@ namespace Tordavia.FCM
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Each instance reacts to SelectedIndex changes raised from any instance, because the
-            // static callback forwards the sender but each handler reads its own SelectedIndex.
+            // The static callback reaches every loaded instance, so each handler keeps to changes
+            // of its own SelectedIndex.
             _selectedIndexChanged += OnSelectedIndexChanged;
             _viewModel.Model.PropertyChanged += Model_PropertyChanged;
         }
@@ -60,6 +60,10 @@ namespace Tordavia.FCM
 
         private void OnSelectedIndexChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
+            if (sender != this)
+            {
+                return;
+            }
             _viewModel.SelectWebcam(SelectedIndex);
         }
 
@@ -132,6 +136,9 @@ namespace Tordavia.FCM
             WebcamSelectorContainer.DataContext = null;
             _selectedIndexChanged -= OnSelectedIndexChanged;
             _viewModel.Model.PropertyChanged -= Model_PropertyChanged;
+            // A later Loaded or Unloaded would reach the nulled view model.
+            Loaded -= OnLoaded;
+            Unloaded -= OnUnloaded;
             _viewModel.Dispose();
             _viewModel = null;
         }

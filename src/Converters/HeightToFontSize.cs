@@ -14,7 +14,7 @@ namespace Tordavia.FCM.Converters
         {
             if (value == null)
             {
-                return 20;
+                return 20d;
             }
             if (value.GetType() != typeof(double))
             {
@@ -35,14 +35,14 @@ namespace Tordavia.FCM.Converters
             // A zero height or ratio, such as before layout, gives the minimum 20.
             if (height == 0 || ratio == 0)
             {
-                return 20;
+                return 20d;
             }
 
             // For example, height 400 and ratio 0.05 give 20, and height 1000 gives 50.
             double fontSize = ratio * height;
             if (fontSize < 20)
             {
-                return 20;
+                return 20d;
             }
 
             return fontSize;
